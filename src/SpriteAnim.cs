@@ -30,7 +30,7 @@ public class SpriteAnim : MonoBehaviour
         // 2 beats for every frame
 		int frame = (int)( 2* (double)beatPos/mp.secsPerBeat + offset );
 
-		// Modulo wraps the frame count around the sprite list.
-		sr.sprite = sprites[ frame % sprites.Length ];
+		// Modulo wraps the frame count around the sprite list, a negative one (before the start) too.
+		sr.sprite = sprites[ (frame % sprites.Length + sprites.Length) % sprites.Length ];
     }
 }
