@@ -30,6 +30,7 @@ public static class Program
 		Engine.RegisterAsset("Prefabs/2BarPattern", Piece(2));
 		var source = new GameObject("MusicSource");
 		source.AddComponent<AudioSource>();
+		Engine.RegisterAsset("Prefabs/MusicSource", source);
 		Engine.RegisterAsset("Config", new Config {
 			musicSourcePrefab = source,
 			animCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) });

@@ -64,7 +64,7 @@ namespace UnityEngine
 			{
 				var k = (Component)c.MemberwiseClone();
 				k.gameObject = copy;
-				k.awoken = k.started = false;
+				k.awoken = k.started = k.destroyed = false;
 				copy.components.Add(k);
 			}
 			foreach(var child in original.transform.children)
