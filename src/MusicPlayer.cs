@@ -332,7 +332,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
                 AudioClip clip = pat.GetClip( instNum );
                 if(clip)
                 {
-                    PlayClip( clip, nextBarTime );
+                    PlayClip( clip, noteTime + startTime );
                 }
             }
 		}
