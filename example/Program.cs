@@ -30,6 +30,7 @@ public static class Program
 		Engine.RegisterAsset("Prefabs/2BarPattern", Piece(2));
 		var source = new GameObject("MusicSource");
 		source.AddComponent<AudioSource>();
+		// The Config asset's source prefab is an asset too, not an object of the scene.
 		Engine.RegisterAsset("Prefabs/MusicSource", source);
 		Engine.RegisterAsset("Config", new Config {
 			musicSourcePrefab = source,
