@@ -23,6 +23,12 @@ public class GameTests
 		return piece.gridManager.RoundWorldToGrid(piece.transform.localPosition);
 	}
 
+	// Every cell that the pieces cover.
+	internal static Vector2Int[] Cells(GridPiece[] pieces)
+	{
+		return pieces.SelectMany(p => Enumerable.Range(0, p.len).Select(i => new Vector2Int(Cell(p).x + i, Cell(p).y))).ToArray();
+	}
+
 	internal static StringWriter Output()
 	{
 		var output = new StringWriter();
@@ -71,7 +77,7 @@ public class GameTests
 	{
 		StartMain();
 
-		var cells = Pieces(Grid(true)).SelectMany(p => Enumerable.Range(0, p.len).Select(i => new Vector2Int(Cell(p).x + i, Cell(p).y))).ToList();
+		var cells = Cells(Pieces(Grid(true)));
 
 		Assert.Equal(8, cells.Distinct().Count());
 		Assert.All(cells, c => Assert.True(c.x >= 0 && c.x < 4 && c.y >= 0 && c.y < 3));
@@ -83,7 +89,7 @@ public class GameTests
 	{
 		StartMain();
 		var pieces = Pieces(Grid(true));
-		var taken = pieces.SelectMany(p => Enumerable.Range(0, p.len).Select(i => new Vector2Int(Cell(p).x + i, Cell(p).y))).ToList();
+		var taken = Cells(pieces);
 		var free = Enumerable.Range(0, 12).Select(i => new Vector2Int(i % 4, i / 4)).First(c => !taken.Contains(c));
 		var piece = pieces.First(p => p.len == 1);
 		var other = pieces.First(p => p != piece);

@@ -37,9 +37,9 @@ public class MusicTests
 		var pieces = GameTests.Pieces(GameTests.Grid(true));
 		var first = pieces.Single(p => GameTests.Cell(p) == new Vector2Int(0, 2));
 		var silent = pieces.First(p => p.len == 1 && p != first);
-		var taken = pieces.SelectMany(p => Enumerable.Range(0, p.len).Select(i => GameTests.Cell(p).x + i + 4 * GameTests.Cell(p).y));
+		var taken = GameTests.Cells(pieces);
 		var output = GameTests.Output();
-		Program.Run($"drag {GameTests.Cell(silent).x} {GameTests.Cell(silent).y} {Enumerable.Range(0, 4).First(x => !taken.Contains(x))} 0");
+		Program.Run($"drag {GameTests.Cell(silent).x} {GameTests.Cell(silent).y} {Enumerable.Range(0, 4).First(x => !taken.Contains(new Vector2Int(x, 0)))} 0");
 
 		Program.Run("wait 0.3");
 		double start = PlayTime(output);
