@@ -239,7 +239,7 @@ public class GridManager : MonoBehaviour
 			{
 				// Only rows 1 to numInstruments are compared, by piece name. Row 0 is never
 				// checked.
-				match &= ( rows[i+1].cells[j]?.name == correctGrid.rows[i+1]?.cells[j].name );
+				match &= ( rows[i+1].cells[j]?.name == correctGrid.rows[i+1]?.cells[j]?.name );
 			}
 		}
 

@@ -204,7 +204,7 @@ public class PatternManager : MonoBehaviour
 						Debug.LogErrorFormat("Wrong num patterns. Line {0}", lineNum);
 					}
 
-					for( int i=0; i<numPatternsInFile; i++ )
+					for( int i=0; i<Math.Min(numPatternsInFile, notePatterns.Length); i++ )
 					{
 						if(notePatterns[i].steps.Length != lensSteps[i])
 						{

@@ -54,7 +54,7 @@ public class PulseSource : MonoBehaviour
 			else
 			{
 				// Specific note
-				intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note);
+				intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
 			}
 		}
 

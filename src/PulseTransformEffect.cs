@@ -60,7 +60,7 @@ public class PulseTransformEffect : MonoBehaviour
 		else
 		{
 			// Specific note
-			intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note);
+			intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
 		}
 
         intensity = Config.I.animCurve.Evaluate(intensity);

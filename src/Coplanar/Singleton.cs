@@ -121,9 +121,13 @@ namespace Coplanar
             }
         }
 
-        public void OnDestroy()
+        public void OnApplicationQuit()
         {
             applicationIsQuitting = true;
+        }
+
+        public void OnDestroy()
+        {
             this.OnSingletonDestroy();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -104,10 +105,17 @@ public class GameTests
 		Assert.All(pieces, p => Assert.Equal(Cell(p).y == 0 ? 0.5f : 1f, p.GetComponent<SpriteRenderer>().color.a));
 	}
 
-	[Fact]
-	public void SolvingTheGridEndsTheLevel()
+	[Theory]
+	[InlineData(false)]
+	// Without instrument 2's last piece, a cell of the correct grid stays empty.
+	[InlineData(true)]
+	public void SolvingTheGridEndsTheLevel(bool lastPieceLeftOut)
 	{
+		var song = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Levels", "song1", "song.txt"));
+		int ins2 = song.IndexOf("Ins2");
+		Engine.RegisterAsset("Levels/Song1/song", new TextAsset(lastPieceLeftOut ? song.Substring(0, ins2) + Regex.Replace(song.Substring(ins2), "#[^#\n]*$", "", RegexOptions.Multiline) : song));
 		StartMain();
+		Engine.RegisterAsset("Levels/Song1/song", new TextAsset(song));
 		var output = Output();
 		var target = Pieces(Grid(false)).ToDictionary(p => p.name, Cell);
 		var live = Pieces(Grid(true));

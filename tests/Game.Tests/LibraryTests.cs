@@ -3,6 +3,7 @@ using System.Linq;
 using Coplanar;
 using MiscUtil.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The engine stand-in is one static world, so the tests run one at a time.
@@ -59,5 +60,10 @@ public class LibraryTests
 		Assert.NotNull(made);
 		Assert.Same(made, Object.FindObjectOfType(typeof(Made)));
 		Assert.Null(NotMade.I);
+
+		// A scene load destroys the placed object, and the new scene's one is found.
+		SceneManager.LoadScene("singletons");
+		Engine.RunFrame(new Vector3(), false);
+		Assert.Same(placed, Found.I);
 	}
 }

@@ -85,12 +85,19 @@ public class MusicTests
 		Assert.Equal(lit - 0.1f * vis.lightDecay, lights[0].color.r, 3);
 	}
 
-	[Fact]
-	public void PulsesRiseOnTheirInstrumentsNotes()
+	// Note 0, weighed by its number 1, is the first note of the correct grid's bar 0 in lane 1.
+	[Theory]
+	[InlineData(-1, false)]
+	[InlineData(0, true)]
+	public void PulsesRiseOnTheirInstrumentsNotes(int note, bool scaleByNote)
 	{
 		GameTests.StartMain();
-		var pulse = Find<PulseSource>().GetComponent<MeshRenderer>();
-		var effect = Find<PulseTransformEffect>().transform;
+		var source = Find<PulseSource>();
+		var pte = Find<PulseTransformEffect>();
+		source.note = pte.note = note;
+		source.scaleByNote = pte.scaleByNote = scaleByNote;
+		var pulse = source.GetComponent<MeshRenderer>();
+		var effect = pte.transform;
 		var block = new MaterialPropertyBlock();
 
 		Program.Run("wait 0.1");
