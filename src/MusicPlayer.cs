@@ -63,7 +63,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 	{
 		// At 120 bpm a beat is 0.5 s and a step (one sixteenth) is 0.125 s.
 		secsPerBeat = 60.0/bpm;
-		secsPerStep = secsPerBeat / 4;
+		secsPerStep = secsPerBeat / PatternManager.STEPS_PER_BEAT;
 
 		// Sources are reused round-robin, so at most numSources clips overlap. A new clip takes
 		// over the oldest source.
@@ -170,7 +170,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 		double dspPos = AudioSettings.dspTime - startTime;
 		beatPos = (dspPos / secsPerBeat);
 
-		return (beatPos/4);
+		return (beatPos/PatternManager.BEATS_PER_BAR);
 	}
 	
 	public void Update()
@@ -188,7 +188,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 		if( playing )
 		{
 			double playedTime = AudioSettings.dspTime-startTime;
-			double nextBarTime = nextBar*4*secsPerBeat;
+			double nextBarTime = nextBar*PatternManager.BEATS_PER_BAR*secsPerBeat;
 
 			// Fires CUE_TIME before the bar is due, so PlayScheduled still gets a time in the
 			// future.
@@ -203,7 +203,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 
 					// Increases loop time by the projected elapsed time.
 					// Clips might deviate a bit, but no more than CUE_TIME
-					startTime += (double)liveGrid.size.x * secsPerBeat * 4; 
+					startTime += (double)liveGrid.size.x * secsPerBeat * PatternManager.BEATS_PER_BAR; 
 				}
 				
 				// The live grid is heard only until the level is solved. The correct grid only
@@ -271,7 +271,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 					pi.lastStep = step;
 
 					// A pattern is dropped on its last step. For a 2-bar pattern that is step 31.
-					if(step == pi.pattern.length_bars*16-1)
+					if(step == pi.pattern.length_bars*PatternManager.STEPS_PER_BAR-1)
 					{
                         toRemove.Add(pi);
 					} 
@@ -321,7 +321,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
             // Instrument 0 is the silent row.
             if(instNum == 0) continue;
 
-			double noteTime = nextBar*4*secsPerBeat;
+			double noteTime = nextBar*PatternManager.BEATS_PER_BAR*secsPerBeat;
 
             // noteTime is relative to startTime. The sum is the DSP time that the visuals compare
             // against.

@@ -33,8 +33,8 @@ public class Pattern : MonoBehaviour
     public void Init( int lenBars, GridManager grid_ )
     {
         grid = grid_;
-        // Six note rows, matching NUM_NOTES. SetNotePattern takes 1-based note numbers.
-        notePatterns = new NotePattern[6];
+        // One row per note. SetNotePattern takes 1-based note numbers.
+        notePatterns = new NotePattern[PatternManager.NUM_NOTES];
         length_bars = lenBars;
     }
 
@@ -86,7 +86,7 @@ public class Pattern : MonoBehaviour
     {
         var notes = new List<int>();
 
-        for(int i=0; i<6; i++)
+        for(int i=0; i<PatternManager.NUM_NOTES; i++)
         {
             // Steps past the end of a note row count as silent.
             if(step < notePatterns[i].steps.Length && notePatterns[i].steps[step])

@@ -46,7 +46,7 @@ public class PulseSource : MonoBehaviour
 			// Average
 			if(note == -1)
 			{
-				for( int i=0; i<6; i++ )
+				for( int i=0; i<PatternManager.NUM_NOTES; i++ )
 				{
 					intensity += (Function( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
 				}

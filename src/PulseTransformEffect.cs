@@ -52,7 +52,7 @@ public class PulseTransformEffect : MonoBehaviour
 		// Average
 		if(note == -1)
 		{
-			for( int i=0; i<6; i++ )
+			for( int i=0; i<PatternManager.NUM_NOTES; i++ )
 			{
 				intensity += (Function( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
 			}

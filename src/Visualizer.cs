@@ -117,8 +117,8 @@ public class Visualizer : MonoBehaviour
         this.liveLights.Reset();
 
         // Six note slots per instrument, so note indices must be 0 to 5.
-        this.livePulses = new PulseSet(this.liveGrid.numInstruments, 6);
-        this.correctPulses = new PulseSet(this.liveGrid.numInstruments, 6);
+        this.livePulses = new PulseSet(this.liveGrid.numInstruments, PatternManager.NUM_NOTES);
+        this.correctPulses = new PulseSet(this.liveGrid.numInstruments, PatternManager.NUM_NOTES);
     }
 
     void Update()
