@@ -297,7 +297,7 @@ public class GridManager : MonoBehaviour
 	public Vector2 MousePos
 	{
 		get {
-            return (Vector2)(Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position);
+            return Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position;
 		}
 	}
 

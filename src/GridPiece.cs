@@ -41,9 +41,6 @@ public class GridPiece : MonoBehaviour
         }
 
         detailSr.sprite = sprite;
-
-		var bc = GetComponent<BoxCollider2D>();
-
     }
 
 	// Update is called once per frame

@@ -203,7 +203,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 
 					// Increases loop time by the projected elapsed time.
 					// Clips might deviate a bit, but no more than CUE_TIME
-					startTime += (double)liveGrid.size.x * secsPerBeat * PatternManager.BEATS_PER_BAR; 
+					startTime += liveGrid.size.x * secsPerBeat * PatternManager.BEATS_PER_BAR; 
 				}
 				
 				// The live grid is heard only until the level is solved. The correct grid only
@@ -217,7 +217,7 @@ public class MusicPlayer : SingletonMono<MusicPlayer>
 
 			// Adding size.x before % keeps the result non-negative, because C# % keeps the sign.
 			// With 8 bars, -0.05 becomes 7.95.
-			float barPos = ((float)BarPos() + (float)liveGrid.size.x) % (float)liveGrid.size.x;
+			float barPos = ((float)BarPos() + liveGrid.size.x) % liveGrid.size.x;
 
 			// The playhead stays at 0 until the first bar has actually begun.
 			if(BarPos() > 0)

@@ -122,7 +122,7 @@ public class PatternManager : MonoBehaviour
 		gridPiece.transform.localPosition = gridManager.ToWorld( gridPos );
 		// Names look like Inst2A, Inst2B: the instrument, then a letter for the pattern index.
 		// Clips, sprites and the win check all look pieces up by this name.
-		gridPiece.name = String.Format( "Inst{0}{1}", instNum, Convert.ToChar( ((byte)'A')+patternNum ) );
+		gridPiece.name = String.Format( "Inst{0}{1}", instNum, Convert.ToChar( 'A'+patternNum ) );
 		gridPiece.len = lenBars;
 
 		return patt;

@@ -28,7 +28,7 @@ public class SpriteAnim : MonoBehaviour
         double beatPos = mp.beatPos;
 
         // 2 beats for every frame
-		int frame = (int)( 2* (double)beatPos/mp.secsPerBeat + offset );
+		int frame = (int)( 2* beatPos/mp.secsPerBeat + offset );
 
 		// Modulo wraps the frame count around the sprite list, a negative one (before the start) too.
 		sr.sprite = sprites[ (frame % sprites.Length + sprites.Length) % sprites.Length ];

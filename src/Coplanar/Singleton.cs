@@ -1,7 +1,6 @@
 namespace Coplanar
 {
     using System;
-    using System.Reflection;
     using UnityEngine;
 
     /// <summary>
@@ -79,7 +78,7 @@ namespace Coplanar
                     // This runs once per closed type T, and inherited attributes also block
                     // creation. The check sits outside the lock, but concurrent callers compute
                     // the same value.
-                    allowCreate = ((MemberInfo)typeof(T)).GetCustomAttributes(typeof(SingletonNoCreateAttribute), true).Length == 0;
+                    allowCreate = typeof(T).GetCustomAttributes(typeof(SingletonNoCreateAttribute), true).Length == 0;
                     flagsSet = true;
                 }
 
