@@ -48,13 +48,13 @@ public class PulseSource : MonoBehaviour
 			{
 				for( int i=0; i<PatternManager.NUM_NOTES; i++ )
 				{
-					intensity += (Function( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
+					intensity += (SineBump( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
 				}
 			}
 			else
 			{
 				// Specific note
-				intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
+				intensity += (SineBump( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
 			}
 		}
 
@@ -64,7 +64,7 @@ public class PulseSource : MonoBehaviour
     }
 
 
-	float Function( float x )
+	float SineBump( float x )
 	{
         // A sine bump: 0 and 1 map to 0, and 0.5 maps to 1.
         x = Mathf.Clamp(x, 0, 1 );

@@ -54,13 +54,13 @@ public class PulseTransformEffect : MonoBehaviour
 		{
 			for( int i=0; i<PatternManager.NUM_NOTES; i++ )
 			{
-				intensity += (Function( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
+				intensity += (SineBump( vis.GetIntensity(inst+1, i, live) ))*NoteScale(i+1);
 			}
 		}
 		else
 		{
 			// Specific note
-			intensity += (Function( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
+			intensity += (SineBump( vis.GetIntensity(inst+1, note, live) )) * NoteScale(note+1);
 		}
 
         intensity = Config.I.animCurve.Evaluate(intensity);
@@ -74,7 +74,7 @@ public class PulseTransformEffect : MonoBehaviour
     }
 
 
-	float Function( float x )
+	float SineBump( float x )
 	{
         x = Mathf.Clamp(x, 0, 1 );
         return Mathf.Sin(x*Mathf.PI);

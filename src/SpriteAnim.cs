@@ -10,7 +10,7 @@ public class SpriteAnim : MonoBehaviour
 	float st;
 	public float offset;
 
-    Image sr;
+    Image image;
 
     public MusicPlayer mp;
 
@@ -19,7 +19,7 @@ public class SpriteAnim : MonoBehaviour
     void Start()
     {
 		st = Time.time;
-        sr = GetComponent<Image>();
+        image = GetComponent<Image>();
     }
 
     // Update is called once per frame
@@ -31,6 +31,6 @@ public class SpriteAnim : MonoBehaviour
 		int frame = (int)( 2* beatPos/mp.secsPerBeat + offset );
 
 		// Modulo wraps the frame count around the sprite list, a negative one (before the start) too.
-		sr.sprite = sprites[ (frame % sprites.Length + sprites.Length) % sprites.Length ];
+		image.sprite = sprites[ (frame % sprites.Length + sprites.Length) % sprites.Length ];
     }
 }

@@ -98,12 +98,12 @@ public class Visualizer : MonoBehaviour
 
     public void PlayNotes(int instrument, List<int> notes, bool correct)
     {
-        LightSet linesSet = correct ? this.correctLights : this.liveLights;
+        LightSet lightSet = correct ? this.correctLights : this.liveLights;
         PulseSet pulseSet = correct ? this.correctPulses : this.livePulses;
 
         foreach (int note in notes)
         {
-            linesSet.pulses.Enqueue(new LightPulse { inst = instrument, note = note });
+            lightSet.pulses.Enqueue(new LightPulse { inst = instrument, note = note });
         }
         // This replaces the list rather than appending to it, and keeps the caller's list by
         // reference. A second call for the same instrument in one frame hides the first call's
